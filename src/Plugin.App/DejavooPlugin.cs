@@ -9,6 +9,8 @@ using Autofac;
 using Clients.Dejavoo;
 using Clients.Dejavoo.Interfaces;
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Plugin.App.Interfaces;
 using Plugin.App.Models;
 using Plugin.App.Services;
@@ -59,7 +61,7 @@ namespace Plugin.App
 
             var builder = new ContainerBuilder();
             builder.RegisterInstance<ILogger>(_logger);
-            builder.RegisterInstance<IAppCache>(new CachingService());
+            builder.RegisterInstance<IAppCache>(new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions()))));
             builder.RegisterInstance(operations);
             builder.RegisterInstance(PluginContext.Integration);
             builder.Register(_ => operations.AuthenticateByPin(new GeneralConstantsService().IikoUserPin)).SingleInstance();
