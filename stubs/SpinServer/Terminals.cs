@@ -3,12 +3,14 @@ using Microsoft.Extensions.Options;
 
 namespace SpinServer;
 
-// Settings (section "Spin"): the terminals served, the card the terminal reads, the non-cash fee percent.
+// Settings (section "Spin"): the terminals served, the card the terminal reads, the non-cash fee percent,
+// the tip percent the cardholder enters on the terminal when the Sale carries no TipAmount.
 public class SpinSettings
 {
     public List<TerminalKey> Terminals { get; set; } = [];
     public CardData Card { get; set; } = new();
     public decimal FeePercent { get; set; }
+    public decimal TipPercent { get; set; }
 }
 
 public class TerminalKey
@@ -110,8 +112,10 @@ public class Terminals(IOptions<SpinSettings> options)
         }
     }
 
+    static decimal Percent(decimal amount, decimal percent) => Math.Round(amount * percent / 100m, 2, MidpointRounding.AwayFromZero);
+
     public PaymentResponse Sale(SpinRequest r) =>
-        Pay(r, "Sale", r.TipAmount ?? 0m, Math.Round(r.Amount * _settings.FeePercent / 100m, 2, MidpointRounding.AwayFromZero));
+        Pay(r, "Sale", r.TipAmount ?? Percent(r.Amount, _settings.TipPercent), Percent(r.Amount, _settings.FeePercent));
 
     public PaymentResponse Return(SpinRequest r) => Pay(r, "Return", 0m, 0m);
 

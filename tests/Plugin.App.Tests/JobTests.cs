@@ -39,20 +39,21 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
-        public void CardPaymentSavesPayDataAndAddsFeeDonation()
+        public void CardPaymentSavesPayDataAndAddsTipAndFeeDonations()
         {
-            Start();
-            var order = Host.CreateOrder(25m);
+            Start(spinSettings: "--Spin:TipPercent=10");
+            var order = Host.CreateOrder(40m);
 
-            var item = Host.Pay(order.Number, CardPay, 25m);
+            var item = Host.Pay(order.Number, CardPay, 40m);
 
             var data = PayData(item);
             Assert.Equal(item.Id.ToString(), data.ReferenceId);
             Assert.Equal("1111", data.Last4);
             Assert.Equal("VISA", data.CardType);
-            Assert.Equal(0.88m, data.Fee);
-            Assert.Equal(0.88m, Donation(order.Number, "Dejavoo Fee Pay").Sum);
-            Assert.Null(Donation(order.Number, "Dejavoo Tip Pay"));
+            Assert.Equal(1.40m, data.Fee);
+            Assert.Equal(4.00m, data.PreTips);
+            Assert.Equal(1.40m, Donation(order.Number, "Dejavoo Fee Pay").Sum);
+            Assert.Equal(4.00m, Donation(order.Number, "Dejavoo Tip Pay").Sum);
             Assert.Empty(Host.Printed);
         }
 

@@ -18,7 +18,7 @@ using Xunit;
 namespace Plugin.App.Tests
 {
     /// <summary>
-    /// Starts the SPIn stand-in on a free port, then the in-memory iikoFront host and the plug-in against it.
+    /// Picks a free port for the SPIn stand-in; <see cref="Start"/> starts it, then the in-memory iikoFront host and the plug-in against it.
     /// </summary>
     public abstract class PluginTest : IDisposable
     {
@@ -26,37 +26,16 @@ namespace Plugin.App.Tests
         protected const string Tpn = "Z11TESTTPN01";
         protected const string AuthKey = "TestAuthKey01";
 
-        private readonly Process _spin;
+        private readonly int _port;
+        private Process _spin;
 
         protected PluginTest()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            _port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server = $"http://127.0.0.1:{port}";
-
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "Plugin.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            var dll = Directory.GetFiles(Path.Combine(root, "stubs", "SpinServer", "bin"), "SpinServer.dll", SearchOption.AllDirectories).First();
-            _spin = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Server}")
-            {
-                WorkingDirectory = Path.GetDirectoryName(dll),
-                UseShellExecute = false,
-            });
-            for (var attempt = 0; ; attempt++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                        break;
-                }
-                catch (SocketException) when (attempt < 100)
-                {
-                    Thread.Sleep(200);
-                }
-            }
+            Server = $"http://127.0.0.1:{_port}";
             Client = new PaymentClient(() => Server);
             ConfigsDirectory = Path.Combine(Path.GetTempPath(), "dejavoo-tests", Guid.NewGuid().ToString());
         }
@@ -71,9 +50,30 @@ namespace Plugin.App.Tests
 
         protected DejavooPlugin Plugin { get; set; }
 
-        /// <summary>Writes the configuration with one terminal, then starts the host and the plug-in.</summary>
-        protected void Start(string authKey = AuthKey, bool isMain = true)
+        /// <summary>Starts the SPIn stand-in with its extra settings, writes the configuration with one terminal, then starts the host and the plug-in.</summary>
+        protected void Start(string authKey = AuthKey, bool isMain = true, string spinSettings = "")
         {
+            var root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Plugin.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            var dll = Directory.GetFiles(Path.Combine(root, "stubs", "SpinServer", "bin"), "SpinServer.dll", SearchOption.AllDirectories).First();
+            _spin = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Server} {spinSettings}")
+            {
+                WorkingDirectory = Path.GetDirectoryName(dll),
+                UseShellExecute = false,
+            });
+            for (var attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", _port))
+                        break;
+                }
+                catch (SocketException) when (attempt < 100)
+                {
+                    Thread.Sleep(200);
+                }
+            }
             Directory.CreateDirectory(ConfigsDirectory);
             File.WriteAllText(Path.Combine(ConfigsDirectory, "dejavoo_config.xml"),
                 $"<DejavooConfig><Server>{Server}</Server><Terminals><DejavooTerminal><Tpn>{Tpn}</Tpn><AuthKey>{authKey}</AuthKey>" +
@@ -90,8 +90,8 @@ namespace Plugin.App.Tests
         public void Dispose()
         {
             Plugin?.Dispose();
-            _spin.Kill();
-            _spin.WaitForExit();
+            _spin?.Kill();
+            _spin?.WaitForExit();
         }
     }
 }
