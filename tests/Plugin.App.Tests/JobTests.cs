@@ -168,7 +168,7 @@ namespace Plugin.App.Tests
             var sale = Client.Sale(new DejavooBody(Tpn, AuthKey, 40m, "terminal-sale", order.Number.ToString(), 5m, "Credit")).Data;
 
             var deadline = DateTime.Now + DejavooPlugin.RemotePayPeriod + TimeSpan.FromSeconds(10);
-            while (!Host.GetOrder(order.Number).Payments.Any() && DateTime.Now < deadline)
+            while (Donation(order.Number, "Dejavoo Fee Pay") == null && DateTime.Now < deadline)
                 Thread.Sleep(500);
 
             var payment = Assert.Single(Host.GetOrder(order.Number).Payments);
