@@ -1,4 +1,6 @@
 using System.Linq;
+using Autofac;
+using Plugin.App.Interfaces;
 using Resto.Front.Api.Exceptions;
 using Xunit;
 
@@ -54,6 +56,34 @@ namespace Plugin.App.Tests
             Assert.Contains($"RefID:{first.Id}", bill);
             Assert.Contains($"RefID:{second.Id}", bill);
             Assert.Equal(new[] { 0.35m, 0.53m }, Host.GetOrder(order.Number).Donations.Select(item => item.Sum));
+        }
+
+        [Fact]
+        public void PaymentAndRefundWithoutTipTypeAddAndDeleteTheFee()
+        {
+            Start(missingPaymentType: "Dejavoo Tip Pay");
+            var order = Host.CreateOrder(25m);
+
+            var item = Host.Pay(order.Number, CardPay, 25m);
+
+            var payments = Plugin.Container.Resolve<IPaymentsService>();
+            Assert.Equal(0m, payments.GetTip(order, item));
+            Assert.Equal(0.88m, payments.GetFee(order, item));
+            Host.ReturnPayment(order.Number, item);
+            Assert.Empty(Host.GetOrder(order.Number).Donations);
+            Assert.Empty(Host.Printed);
+        }
+
+        [Fact]
+        public void StartWithoutCardTypeSkipsPaymentsOfOpenOrders()
+        {
+            Start(missingPaymentType: CardPay);
+            Host.AddPayment(Host.CreateOrder(25m).Number, "Cash", 25m);
+            Plugin.Dispose();
+
+            Plugin = new DejavooPlugin();
+
+            Assert.Single(Host.ChequeTaskProcessors);
         }
     }
 }

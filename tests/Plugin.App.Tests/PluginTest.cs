@@ -50,8 +50,9 @@ namespace Plugin.App.Tests
 
         protected DejavooPlugin Plugin { get; set; }
 
-        /// <summary>Starts the SPIn stand-in with its extra settings, writes the configuration with one terminal, then starts the host and the plug-in.</summary>
-        protected void Start(string authKey = AuthKey, bool isMain = true, string spinSettings = "")
+        /// <summary>Starts the SPIn stand-in with its extra settings, writes the configuration with one terminal, then starts the host
+        /// (without the missing payment type, as when it is not set up in iikoOffice) and the plug-in.</summary>
+        protected void Start(string authKey = AuthKey, bool isMain = true, string spinSettings = "", string missingPaymentType = null)
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Plugin.sln")))
@@ -79,6 +80,7 @@ namespace Plugin.App.Tests
                 $"<DejavooConfig><Server>{Server}</Server><Terminals><DejavooTerminal><Tpn>{Tpn}</Tpn><AuthKey>{authKey}</AuthKey>" +
                 $"<IsMain>{isMain.ToString().ToLower()}</IsMain><MerchantNumber>1</MerchantNumber></DejavooTerminal></Terminals></DejavooConfig>");
             Host = new InMemoryFront(ConfigsDirectory, new GeneralConstantsService().IikoUserPin);
+            ((InMemoryOperationService)Host.Operations).PaymentTypes.RemoveAll(type => type.Name == missingPaymentType);
             Plugin = new DejavooPlugin();
         }
 

@@ -37,6 +37,8 @@ namespace Plugin.App.Tests
             withoutPreTip.AddTipAreaForManuallySpecifying(new DejavooPayData { Amount = 25m, Fee = 0.88m });
             var withPreTip = new XElement("left");
             withPreTip.AddTipAreaForManuallySpecifying(new DejavooPayData { Amount = 25m, Fee = 0.88m, PreTips = 2m });
+            var withoutData = new XElement("left");
+            withoutData.AddTipAreaForManuallySpecifying(null);
 
             var cells = withoutPreTip.Element("table").Element("cells").Elements("ct").Select(cell => cell.Value).ToArray();
             Assert.Equal(new[] { "", "15%", "$3.75", "$29.63", "" }, cells.Skip(5).Take(5));
@@ -45,6 +47,8 @@ namespace Plugin.App.Tests
             Assert.Null(withPreTip.Element("table"));
             Assert.Empty(Pairs(withPreTip));
             Assert.Contains(withPreTip.Elements("center"), center => center.Value == "signature");
+            Assert.Equal(new[] { "TIP AMT=$_____,___", "TOTAL AMT=$_____,___" }, Pairs(withoutData));
+            Assert.Contains(withoutData.Elements("center"), center => center.Value == "signature");
         }
 
         [Fact]

@@ -224,7 +224,7 @@ namespace Plugin.App.Helpers
         /// <param name="additionalData">The payment transaction object returned by the Dejavoo API.</param>
         public static void AddTipAreaForManuallySpecifying(this XElement element, DejavooPayData? additionalData)
         {
-            var preTips = additionalData.PreTips;
+            var preTips = additionalData?.PreTips ?? 0m;
             if (preTips <= 0)
             {
                 element.Add(new XElement("np"));
@@ -241,7 +241,7 @@ namespace Plugin.App.Helpers
             element.Add(new XElement("center", "________________________"));
             element.Add(new XElement("center", "signature"));
 
-            if (preTips <= 0)
+            if (preTips <= 0 && additionalData != null)
             {
                 element.Add(new XElement("np"));
 

@@ -102,7 +102,7 @@ namespace Plugin.App.Services.Dejavoo
         {
             var paymentType = GetCardType();
 
-            return order.Payments.Where(item => item.Type.Id == paymentType.Id);
+            return order.Payments.Where(item => item.Type.Id == paymentType?.Id);
         }
         
         public DejavooPayData GetPayData(IPaymentItem paymentItem)
@@ -231,8 +231,8 @@ namespace Plugin.App.Services.Dejavoo
                 return null;
             }
             
-            return order.Payments
-                .Where(x => x.Type.Id == tipType.Id)
+            return order.Donations
+                .Where(x => x.Type.Id == tipType?.Id)
                 .FirstOrDefault(item =>
                 {
                     var tipPayData = GetPayData(item);

@@ -317,9 +317,11 @@ namespace Plugin.App.Services.Dejavoo
                     try
                     {
                         var tipsType = _paymentsTypeService.GetTipsType();
-                        DeleteDonation(_operationService, order, tipsType, data);
+                        if (tipsType != null)
+                            DeleteDonation(_operationService, order, tipsType, data);
                         var feeType = _paymentsTypeService.GetFeeType();
-                        DeleteDonation(_operationService, order, feeType, data);
+                        if (feeType != null)
+                            DeleteDonation(_operationService, order, feeType, data);
                     }
                     catch (Exception ex)
                     {
@@ -470,7 +472,7 @@ namespace Plugin.App.Services.Dejavoo
                     _logger.Information("[AddDonation] Id:{Id} Name:{Name} Sum:{Sum}", item.Id, item.Type.Name, item.Sum);
                 }
             }
-            else
+            else if (type != null)
             {
                 DeleteDonation(operationService, order, type, data);
             }
