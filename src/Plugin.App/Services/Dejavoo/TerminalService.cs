@@ -317,11 +317,9 @@ namespace Plugin.App.Services.Dejavoo
                     try
                     {
                         var tipsType = _paymentsTypeService.GetTipsType();
-                        if (tipsType != null)
-                            DeleteDonation(_operationService, order, tipsType, data);
+                        DeleteDonation(_operationService, order, tipsType, data);
                         var feeType = _paymentsTypeService.GetFeeType();
-                        if (feeType != null)
-                            DeleteDonation(_operationService, order, feeType, data);
+                        DeleteDonation(_operationService, order, feeType, data);
                     }
                     catch (Exception ex)
                     {
@@ -404,8 +402,7 @@ namespace Plugin.App.Services.Dejavoo
             {
                 var ex = "The payment type is not configured (for tip or fee).";
                 _logger.Warning(ex);
-                _printService.PrintInfo(ex);
-                throw new PaymentActionFailedException(ex);
+                return;
             }
 
             order.Donations
@@ -472,7 +469,7 @@ namespace Plugin.App.Services.Dejavoo
                     _logger.Information("[AddDonation] Id:{Id} Name:{Name} Sum:{Sum}", item.Id, item.Type.Name, item.Sum);
                 }
             }
-            else if (type != null)
+            else
             {
                 DeleteDonation(operationService, order, type, data);
             }
