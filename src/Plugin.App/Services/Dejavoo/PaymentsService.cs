@@ -93,9 +93,9 @@ namespace Plugin.App.Services.Dejavoo
         
         public IPaymentItem GetFeeItem(IOrder order, IPaymentItem paymentItem)
         {
-            var tipType = GetFeeType();
+            var feeType = GetFeeType();
             
-            return GetTipItem(order, paymentItem, tipType);
+            return GetTipItem(order, paymentItem, feeType);
         }
 
         public IEnumerable<IPaymentItem> GetCardPayments(IOrder order)
@@ -183,14 +183,14 @@ namespace Plugin.App.Services.Dejavoo
         
         private IPaymentType GetPaymentTypeByKey(string key)
         {
-            var paymentId = GetIdForKey(key);
+            var paymentTypeId = GetIdForKey(key);
             
-            if (paymentId == null)
+            if (paymentTypeId == null)
             {
                 return null;
             }
 
-            var paymentType = _operationService.GetPaymentTypeById(paymentId.Value);
+            var paymentType = _operationService.GetPaymentTypeById(paymentTypeId.Value);
 
             return paymentType;
         }

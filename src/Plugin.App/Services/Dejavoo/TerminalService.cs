@@ -29,18 +29,18 @@ namespace Plugin.App.Services.Dejavoo
         private readonly IPaymentClient _paymentClient;
         private readonly ICredentials _credentials;
 
-        private readonly IPaymentsService _paymentsTypeService;
+        private readonly IPaymentsService _paymentsService;
         private readonly IPrintService _printService;
         private readonly IReceiptFooterStorageService _footerStorageService;
 
         private readonly BaseConfigurationService<DejavooConfig> _configurationService;
-        private readonly List<string> _sendedReferenceIds;
+        private readonly List<string> _sentReferenceIds;
 
         public TerminalService(ILogger logger,
             ICredentials credentials,
             IOperationService operationService,
             IPaymentClient paymentClient,
-            IPaymentsService paymentsTypeService,
+            IPaymentsService paymentsService,
             IPrintService printService,
             IReceiptFooterStorageService footerStorageService,
             BaseConfigurationService<DejavooConfig> configurationService)
@@ -49,17 +49,17 @@ namespace Plugin.App.Services.Dejavoo
             _operationService = operationService;
             _paymentClient = paymentClient;
             _credentials = credentials;
-            _paymentsTypeService = paymentsTypeService;
+            _paymentsService = paymentsService;
             _printService = printService;
             _footerStorageService = footerStorageService;
             _configurationService = configurationService;
-            _sendedReferenceIds = new List<string>();
+            _sentReferenceIds = new List<string>();
         }
         public void RemotePay(IOperationService operationService)
         {
-            var cardType = _paymentsTypeService.GetCardType();
-            var tipsType = _paymentsTypeService.GetTipsType();
-            var feeType = _paymentsTypeService.GetFeeType();
+            var cardType = _paymentsService.GetCardType();
+            var tipsType = _paymentsService.GetTipsType();
+            var feeType = _paymentsService.GetFeeType();
 
             var config = _configurationService.Get();
             var deliveryOrders = _operationService.GetDeliveryOrders(false)
@@ -67,7 +67,7 @@ namespace Plugin.App.Services.Dejavoo
                 .Where(item => item.Status == OrderStatus.New);
             var referenceIds = deliveryOrders
                 .SelectMany(order =>
-                    order.Payments.Select(payment => _paymentsTypeService.GetPayData(payment)?.ReferenceId))
+                    order.Payments.Select(payment => _paymentsService.GetPayData(payment)?.ReferenceId))
                 .Where(item => item != null);
 
             foreach (var terminal in config.Terminals)
@@ -187,7 +187,7 @@ namespace Plugin.App.Services.Dejavoo
 
         public DejavooPayData Pay(IOrder order, IPaymentItem payment, IPaymentDataContext context, IOperationService operationService)
         {
-            var payData = _paymentsTypeService.GetPayData(payment);
+            var payData = _paymentsService.GetPayData(payment);
             if (payData != null)
             {
                 _logger.Information("[DEBUG][{ActionName}] Payment has already been made at the terminal:{@PayData}", nameof(Pay), payData);
@@ -222,7 +222,7 @@ namespace Plugin.App.Services.Dejavoo
             }
             catch (Exception ex)
             {
-                _logger.Information("Payment failed as part of a Sail request: {Message}", ex.Message);
+                _logger.Information("Payment failed as part of a Sale request: {Message}", ex.Message);
             }
             if (data == null)
             {
@@ -231,14 +231,14 @@ namespace Plugin.App.Services.Dejavoo
             }
             else
             {
-                _logger.Information("The payment was successfully completed as part of a Sail request.");
+                _logger.Information("The payment was successfully completed as part of a Sale request.");
             }
 
             context.SetCustomData(data.ToJson());
-            var tipsType = _paymentsTypeService.GetTipsType();
+            var tipsType = _paymentsService.GetTipsType();
             UpdateDonation(operationService, order, tipsType, data, response.Data?.Amounts?.TipAmount ?? 0m);
 
-            var feeType = _paymentsTypeService.GetFeeType();
+            var feeType = _paymentsService.GetFeeType();
             UpdateDonation(operationService, order, feeType, data, data.Fee);
 
             if (CheckCombinedPayment(order, payment))
@@ -316,9 +316,9 @@ namespace Plugin.App.Services.Dejavoo
                 {
                     try
                     {
-                        var tipsType = _paymentsTypeService.GetTipsType();
+                        var tipsType = _paymentsService.GetTipsType();
                         DeleteDonation(_operationService, order, tipsType, data);
-                        var feeType = _paymentsTypeService.GetFeeType();
+                        var feeType = _paymentsService.GetFeeType();
                         DeleteDonation(_operationService, order, feeType, data);
                     }
                     catch (Exception ex)
@@ -334,7 +334,7 @@ namespace Plugin.App.Services.Dejavoo
 
         public void AdjustTipToPayment(IOrder order, IPaymentItem payment, decimal tip, IOperationService operationService)
         {
-            var data = _paymentsTypeService.GetPayData(payment);
+            var data = _paymentsService.GetPayData(payment);
             data.CreateBody.TipAmount = tip;
             var body = data.CreateBody;
             var response = _paymentClient.TipAdjust(body);
@@ -389,7 +389,7 @@ namespace Plugin.App.Services.Dejavoo
                 throw new PaymentActionFailedException(message);
             }
 
-            var tipsType = _paymentsTypeService.GetTipsType();
+            var tipsType = _paymentsService.GetTipsType();
 
             UpdateDonation(operationService, order, tipsType, data, tip);
 
@@ -400,8 +400,8 @@ namespace Plugin.App.Services.Dejavoo
         {
             if (type is null)
             {
-                var ex = "The payment type is not configured (for tip or fee).";
-                _logger.Warning(ex);
+                var message = "The payment type is not configured (for tip or fee).";
+                _logger.Warning(message);
                 return;
             }
 
@@ -409,7 +409,7 @@ namespace Plugin.App.Services.Dejavoo
                 .Where(x => x.Type.Id == type.Id)
                 .Where(item =>
                 {
-                    var payData = _paymentsTypeService.GetPayData(item);
+                    var payData = _paymentsService.GetPayData(item);
                     if (payData is null) return false;
                     if (string.IsNullOrWhiteSpace(payData.ReferenceId)) return false;
                     return payData.ReferenceId == data.ReferenceId;
@@ -429,10 +429,10 @@ namespace Plugin.App.Services.Dejavoo
             {
                 if (type is null)
                 {
-                    var ex = "The payment type is not configured (for tip or fee).";
-                    _logger.Warning(ex);
-                    _printService.PrintInfo(ex);
-                    throw new PaymentActionFailedException(ex);
+                    var message = "The payment type is not configured (for tip or fee).";
+                    _logger.Warning(message);
+                    _printService.PrintInfo(message);
+                    throw new PaymentActionFailedException(message);
                 }
                 _logger.Information("An attempt to add donation type {DonationTypeName} to order {OrderNumber}:{OrderId} with value {Value}.", type.Name, order.Number, order.Id, value);
                 var donation = operationService.GetDonationTypesCompatibleWith(order).FirstOrDefault(item => item.PaymentTypes.Select(paymentType => paymentType.Id).Contains(type.Id));
@@ -440,9 +440,9 @@ namespace Plugin.App.Services.Dejavoo
                 {
                     _logger.Warning("Donation type {DonationTypeName} was not found for order {OrderNumber}:{OrderId}.", type.Name, order.Number, order.Id);
 
-                    var ex = $"Payment type {type.Name} does not have tipping logic configured.";
-                    _printService.PrintInfo(ex);
-                    throw new PaymentActionFailedException(ex);
+                    var message = $"Payment type {type.Name} does not have tipping logic configured.";
+                    _printService.PrintInfo(message);
+                    throw new PaymentActionFailedException(message);
                 }
 
                 DeleteDonation(operationService, order, type, data);
@@ -484,7 +484,7 @@ namespace Plugin.App.Services.Dejavoo
             };
 
             RestResponse<ResponseData> response = null;
-            if (_sendedReferenceIds.Contains(referenceId))
+            if (_sentReferenceIds.Contains(referenceId))
             {
                 response = GetSaleResult(tpn, authkey, merchantNumber, referenceId);
             }
@@ -494,7 +494,7 @@ namespace Plugin.App.Services.Dejavoo
             if (message != "Approved")
             {
                 response = _paymentClient.Sale(createBody);
-                _sendedReferenceIds.Add(referenceId);
+                _sentReferenceIds.Add(referenceId);
             }
 
             return (createBody, response);
@@ -630,10 +630,10 @@ namespace Plugin.App.Services.Dejavoo
                 generalData.ResultCode != "0")
             {
                 var message = "Failed to make a payment through the payment terminal.";
-                var invoice = generalData.DetailedMessage?.Trim();
-                if (!string.IsNullOrWhiteSpace(invoice))
+                var detailedMessage = generalData.DetailedMessage?.Trim();
+                if (!string.IsNullOrWhiteSpace(detailedMessage))
                 {
-                    message = message + $"\n{invoice}.";
+                    message = message + $"\n{detailedMessage}.";
                 }
                 _printService.PrintResponseData(responseData, message);
                 throw new PaymentActionFailedException(message);
