@@ -33,16 +33,12 @@ namespace Plugin.App.Services.Dejavoo
         
         public IPaymentType GetCardType()
         {
-            var processorId = CardPaymentProcessor.SystemKey;
-            
-            return GetPaymentTypeByKey(processorId);
+            return GetPaymentTypeByKey(CardPaymentProcessor.SystemKey);
         }
 
         public IPaymentType GetTipsType()
         {
-            var processorId = TipPaymentProcessor.SystemKey;
-            
-            var type = GetPaymentTypeByKey(processorId);
+            var type = GetPaymentTypeByKey(TipPaymentProcessor.SystemKey);
 
             if (type == null)
             {
@@ -58,9 +54,7 @@ namespace Plugin.App.Services.Dejavoo
 
         public IPaymentType GetFeeType()
         {
-            var processorId = FeePaymentProcessor.SystemKey;
-            
-            var type = GetPaymentTypeByKey(processorId);
+            var type = GetPaymentTypeByKey(FeePaymentProcessor.SystemKey);
 
             if (type == null)
             {
@@ -190,9 +184,7 @@ namespace Plugin.App.Services.Dejavoo
                 return null;
             }
 
-            var paymentType = _operationService.GetPaymentTypeById(paymentTypeId.Value);
-
-            return paymentType;
+            return _operationService.GetPaymentTypeById(paymentTypeId.Value);
         }
         
         private Guid? GetIdForKey(string key)

@@ -518,9 +518,9 @@ namespace Plugin.App.Services.Dejavoo
         {
             Thread.Sleep(TimeSpan.FromSeconds(5));
 
-            var result = Policy.HandleResult<RestResponse<ResponseData>>(item =>
+            return Policy.HandleResult<RestResponse<ResponseData>>(item =>
             {
-                if ((int)item.StatusCode == 0)
+                if (item.StatusCode == 0)
                 {
                     return true;
                 }
@@ -554,13 +554,7 @@ namespace Plugin.App.Services.Dejavoo
             {
                 _logger.Information("Sale request failed. HttpStatusCode={StatusCode}. Waiting {TimeSpan} before retrying. Attempt number {RetryNumber}. Uri={ResponseUri}; Content={Content}",
                     restResponse.Result.StatusCode, timeSpan, retryNumber, restResponse.Result.ResponseUri, restResponse.Result.Content);
-            }).Execute(() =>
-            {
-                var response = GetSaleResult(tpn, authkey, merchantNumber, referenceId);
-                return response;
-            });
-
-            return result;
+            }).Execute(() => GetSaleResult(tpn, authkey, merchantNumber, referenceId));
         }
 
         private bool CheckCombinedPayment(IOrder order, IPaymentItem payment)
