@@ -4,7 +4,7 @@ using Resto.Front.Api.Data.Payments;
 namespace Plugin.App.Extensions
 {
     /// <summary>
-    /// A class containing extension methods for working with an payment item.
+    /// A class containing extension methods for working with a payment item.
     /// </summary>
     public static class PaymentItemExtensions
     {

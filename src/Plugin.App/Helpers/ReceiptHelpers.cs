@@ -10,7 +10,7 @@ using Resto.Front.Api.Data.Orders;
 namespace Plugin.App.Helpers
 {
     /// <summary>
-    /// A class containing helper methods for working with an receipt.
+    /// A class containing helper methods for working with a receipt.
     /// </summary>
     public static class ReceiptHelpers
     {
@@ -218,7 +218,7 @@ namespace Plugin.App.Helpers
         }
 
         /// <summary>
-        /// Adds a tip area for manually's specifying to the specified element.
+        /// Adds an area for specifying the tip manually to the specified element.
         /// </summary>
         /// <param name="element">The specified element.</param>
         /// <param name="additionalData">The payment transaction object returned by the Dejavoo API.</param>
